@@ -1,0 +1,288 @@
+namespace Briraria.Delo.Utils.Composer.Processors
+{
+    using Briraria.Delo.Utils.Composer;
+    using Briraria.Delo.Utils.Composer.Elements;
+    using Briraria.Delo.Utils.Composer.Helpers;
+    using Briraria.Platform.ThirdParty.Microsoft.DocumentFormat.OpenXml;
+    using System;
+    using System.Collections;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Xml.Linq;
+
+    public class DocxProcessor : BaseXmlProcessor
+    {
+        private static string FieldEndMarker = "end";
+        private static string FieldStartMarker = "begin";
+
+        public DocxProcessor()
+        {
+        }
+
+        public DocxProcessor(string templatePath)
+        {
+            this.Zipper = new ZipProcessor(templatePath);
+            this.RootPath = this.Zipper.Decompress();
+            string contentPath = Path.Combine(this.RootPath, this.ContentXmlPath);
+            this.Load(contentPath);
+            this.Root = new Briraria.Delo.Utils.Composer.Elements.Range();
+            this.Root.Template = this.DocContent.Root.Nodes().ToList<XNode>();
+        }
+
+        private bool Crap(XNode n)
+        {
+            if (n == null)
+            {
+                return true;
+            }
+            return new string[] { MS.W.rPr.LocalName, MS.W.pPr.LocalName, MS.W.lang.LocalName, MS.W.bookmarkStart.LocalName, MS.W.bookmarkEnd.LocalName }.Contains<string>(n.Name());
+        }
+
+        protected override void PrepareStyles()
+        {
+            var styles = XDocument.Load(Path.Combine(this.RootPath, this.StylesXmlPath)).Root.Elements(MS.W.style)
+                .Select(s => new
+                {
+                    Id = CommonHelper.With(s.Attribute(MS.W.styleId), id => id.Value),
+                    Name = CommonHelper.With(CommonHelper.With(s.Element(MS.W.name), n => n.Attribute(MS.W.val)), v => v.Value.Replace(" ", ""))
+                });
+            Dictionary<string, string> t_styles = styles.Where(s => s.Name.StartsWith("$")).ToDictionary(s => s.Id, s => s.Name);
+            Dictionary<string, string> all_styles = styles.ToDictionary(s => s.Id, s => s.Name);
+
+            this.DocContent.Descendants(MS.W.pStyle)
+                .Select(n => new
+                {
+                    StyleId = CommonHelper.With(n.Attribute(MS.W.val), a => a.Value),
+                    StyleAttr = n.Attribute(MS.W.val),
+                    Node = n
+                })
+                .Where(s => !CommonHelper.IsEmpty(s.StyleId))
+                .Where(n => t_styles.Keys.Contains(n.StyleId))
+                .Foreach(n => n.StyleAttr.Value = string.Format("{{{0}}}", t_styles[n.StyleId]));
+
+            List<IReportElementContainer> styleRules = this.FindContainers(this.Root).Where(r => r.Element == FieldType.StyleRule).ToList<IReportElementContainer>();
+            Func<IReportElement, string> extract_style_rule = el =>
+            {
+                string rule = this.ExtractFieldValue<XNode>(el.Template);
+                return CommonHelper.FindBetween(rule, "'", "'", true)
+                    .Select(c => new
+                    {
+                        Actual = c,
+                        Name = c.Trim('\''),
+                        Id = all_styles.Where(st => st.Value == c.Trim('\'')).First().Key
+                    })
+                    .Aggregate(rule, (acc, c) => acc.Replace(c.Actual, c.Id));
+            };
+            styleRules
+                .Select(sr => new { Id = sr.Content.Between(" ", string.Empty, false), Content = extract_style_rule(sr) })
+                .Foreach(sr => this.LocalData.PutValue(sr.Id, sr.Content));
+
+            this.FindContainers(this.Root)
+                .Where(r => r.Element == FieldType.StyleBlock)
+                .SelectMany(tb => new List<XNode>[] { tb.Head, tb.Template, tb.End })
+                .Foreach(el => el.Remove());
+        }
+
+        public override void Bind(object data)
+        {
+            this.FindFields(this.Root).Where<IReportElement>(f => f.Content.Contains("[rtemplate")).ToList<IReportElement>().ForEach(n => {
+                string[] strArray = n.DataMember.Trim().Split(',');
+                XElement firstTable = this.FindParent(MS.W.ns + strArray[0], n.Template.First<XNode>().ElementsAfterSelf().First<XElement>());
+                n.Template.ForEach(e => e.Remove());
+                FormatExpression expression = new FormatExpression($"{{$encode=html}}{{{strArray[1]}=>{firstTable.ToString()}}}");
+                string template = expression.Eval(data);
+                XElement element = XElement.Parse($"<temp>{template}</temp>");
+                IReportElementContainer range = new Briraria.Delo.Utils.Composer.Elements.Range();
+                range.Template.AddRange(element.Nodes());
+                List<IReportElement> firstrows = (from f in this.FindFields(range)
+                    where f.Content.Contains("[row")
+                    select f).ToList<IReportElement>();
+                if (firstrows.Count > 0)
+                {
+                    XElement rNode = element.Descendants().Where<XElement>(e => e.Name == MS.W.tc).First<XElement>().ElementsAfterSelf().Descendants<XElement>().Where<XElement>(e => e.Name == MS.W.p).First<XElement>().Descendants().Where<XElement>(e => e.Name == MS.W.r).First<XElement>();
+                    firstrows.First<IReportElement>().Template.ForEach(t => rNode.AddBeforeSelf(t));
+                    element.Elements().First<XElement>().Remove();
+                }
+                element.Elements().Foreach<XElement>(e => firstTable.AddBeforeSelf(e));
+                firstTable.Remove();
+            });
+            base.Bind(data);
+            (from n in this.DocContent.Descendants()
+                where (n.Name == MS.W.tc) && (n.Elements().Last<XElement>().Name != MS.W.p)
+                select n.Elements().Last<XElement>()).Foreach<XElement>(el => el.AddAfterSelf(new XElement(MS.W.p)));
+            (from n in this.DocContent.Descendants()
+                where n.Name == MS.W.p
+                from t in n.Nodes().OfType<XText>()
+                select t).ToList<XText>().ForEach(n => n.ReplaceWith(new XElement(MS.W.r, new XElement(MS.W.t, n.Value))));
+            Func<XElement, XElement> crapper = ch => this.Crap(ch) || ch.Name == MS.W.p ? ch : new XElement(MS.W.p, ch);
+            XElement subConainer = null;
+            while ((subConainer = (from n in this.DocContent.Descendants()
+                where n.Name == MS.W.p
+                from p in n.Elements(MS.W.p)
+                select p).FirstOrDefault<XElement>()) != null)
+            {
+                XElement[] content = Enumerable.Concat<XElement>(Enumerable.Concat<XElement>(subConainer.ElementsBeforeSelf().Select(crapper), new XElement[] { subConainer }), subConainer.ElementsAfterSelf().Select(crapper)).ToArray<XElement>();
+                subConainer.Parent.ReplaceWith(content);
+            }
+        }
+
+        public override void Save(string outPath)
+        {
+            base.Save(outPath);
+            this.Zipper.Compress(outPath);
+            this.Zipper.Clean();
+        }
+
+        private Func<XNode, bool> FieldEnd(int d) => XNodeHelper.CheckAny(this.IsFieldPart(FieldEndMarker))(d);
+
+        protected override IEnumerable<IReportElement> FindFields(IReportElementContainer container)
+        {
+            int depth = 0;
+            return container.Template.SelectMany<XNode, List<XNode>>(el =>
+                el.Descendants().Where<XNode>(this.FieldStart(depth)).Select<XNode, List<XNode>>(n => {
+                    XNode start = n;
+                    if (start.Name() == MS.W.fldSimple.LocalName)
+                    {
+                        return new XNode[] { start }.ToList<XNode>();
+                    }
+                    List<XNode> end = this.FindAfter(start, depth, new Func<int, Func<XNode, bool>>(this.FieldEnd)).First<List<XNode>>();
+                    List<XNode> between = this.FindBetween(start, end.First<XNode>());
+                    return new XNode[] { start }.Concat<XNode>(between).Concat<XNode>(end).ToList<XNode>();
+                }))
+                .Select<List<XNode>, IReportElement>(els => {
+                    Field field = new Field();
+                    field.Template.AddRange(els);
+                    field.Content = this.ExtractFieldValue<XNode>(field.Template);
+                    return field;
+                })
+                .ToList<IReportElement>();
+        }
+
+        protected override IEnumerable<IReportElementContainer> FindContainers(IReportElementContainer container)
+        {
+            return Enumerable.ToList<IReportElementContainer>(from f in this.FindFields(container)
+                where ElementHelper.IsRepeater(f)
+                select f into f
+                select f.Element == FieldType.Row ? this.ExpandRow(f) : ((f.Element == FieldType.Range) || (f.Element == FieldType.Template)) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.RangeEnd)) : ((f.Element == FieldType.TemplateBlock) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.TemplateBlockEnd)) : ((f.Element == FieldType.StyleBlock) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.StyleBlockEnd)) : ((f.Element == FieldType.StyleRule) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.RangeEnd)) : throw new Exception("[FindContainers] not a container: " + f.Content)))));
+        }
+
+        protected override Func<string, IReportElement> CreateReplacement(IReportElement el) =>
+            value => {
+                XElement run = new XElement(MS.W.r);
+                XElement runProperties = (el.Template.First<XNode>() as XElement).Element(MS.W.rPr);
+                run.Add(runProperties);
+                XElement text = new XElement(MS.W.t);
+                text.Value = value;
+                run.Add(text);
+                return new Field { Content = el.Content, Template = new List<XNode> { run } };
+            };
+
+        private IReportElementContainer ExpandRange(IReportElement element, Func<int, Func<XNode, bool>> endPredicate)
+        {
+            this.Grow(element, new Func<XNode, bool>(this.Crap));
+            Func<List<XNode>> findEnd = () => {
+                List<XNode> found = this.FindAfter(element.Template.Last<XNode>(), element.Depth, endPredicate).FirstOrDefault<List<XNode>>();
+                while (found == null)
+                {
+                    this.GrowBy(element, 1);
+                    found = this.FindAfter(element.Template.Last<XNode>(), element.Depth, endPredicate).FirstOrDefault<List<XNode>>();
+                }
+                return found;
+            };
+            List<XNode> endTag = ElementHelper.IsClosedRepeater(element) ? null : findEnd();
+            List<XNode> head = element.Template;
+            List<XNode> template = CommonHelper.With(endTag, _ => this.FindBetween(head.Last<XNode>(), endTag.First<XNode>()));
+            return new Briraria.Delo.Utils.Composer.Elements.Range { Content = element.Content, Head = head, Depth = element.Depth, Template = template ?? head, End = endTag };
+        }
+
+        private string ExtractFieldValue<T>(IEnumerable<T> field) where T : XNode
+        {
+            List<string> parts = Enumerable.ToList<string>(from el in field.SelectMany<T, XNode>(el => el.Descendants())
+                where (el.Name() == MS.W.instrText.LocalName) || (el.Name() == MS.W.fldSimple.LocalName)
+                select (el.Name() == MS.W.fldSimple.LocalName) ? ((XElement) el).Attribute(MS.W.instr).Value : el.Value());
+            if (parts.Count == 0)
+            {
+                return string.Empty;
+            }
+            return parts.Aggregate<string>((acc, el) => acc + el).Between("QUOTE ", " \\*", false).Trim(new char[] { ' ', '"' });
+        }
+
+        private Func<XNode, bool> FieldStart(int d) => XNodeHelper.CheckAny(this.IsFieldPart(FieldStartMarker))(d);
+
+        private IEnumerable<List<XNode>> FindAfter(XNode start, int depth, Func<int, Func<XNode, bool>> predicate)
+        {
+            Func<XNode, bool> end_pred = this.FieldEnd(depth);
+            return Enumerable.Select<XNode, List<XNode>>(start.NodesAfterSelf().Where<XNode>(predicate(depth)), n => {
+                List<XNode> elements = new List<XNode>();
+                elements.Add(n);
+                if (end_pred(n))
+                {
+                    return elements;
+                }
+                List<XNode> place = n.NodesAfterSelf().TakeWhile<XNode>(cont_el => !end_pred(cont_el)).ToList<XNode>();
+                if (place.Count == 0)
+                {
+                    return elements;
+                }
+                XElement[] localArray2 = new XElement[] { Enumerable.Last<XNode>(place).ElementsAfterSelf().First<XElement>() };
+                elements.AddRange(Enumerable.Concat<XNode>(place, localArray2));
+                return elements;
+            });
+        }
+
+        private bool TableRowPredicate(XElement el) =>
+            this.TableRowName == el.Name;
+
+        private Func<XNode, bool> FieldHasContent(string t) =>
+            el => {
+                if (el.Name() == MS.W.fldSimple.LocalName)
+                {
+                    return this.ExtractFieldValue<XNode>(new XNode[] { el }).Contains(t);
+                }
+                return this.FieldStart(0)(el) && CommonHelper.Return(
+                    CommonHelper.With(
+                        new XElement[] { (XElement) el }.Concat<XElement>(((XElement) el).ElementsAfterSelf()).TakeWhile<XElement>(sib => !this.FieldEnd(0)(sib)),
+                        sib => this.ExtractFieldValue<XElement>(sib)),
+                    fv => fv.Contains(t),
+                    false);
+            };
+
+        private Func<XNode, bool> IsFieldPart(string t) =>
+            el => el is XElement element
+                && (CommonHelper.With(CommonHelper.With(element.Element(MS.W.fldChar), fld => fld.Attribute(MS.W.fldCharType)), chr => chr.Value) == t
+                    || element.Name == MS.W.fldSimple);
+
+        private Func<XNode, bool> RangeStart(int d) =>
+            XNodeHelper.CheckAny(this.FieldHasContent(Constants.Range.RangeStart))(d);
+
+        private Func<XNode, bool> RangeEnd(int d) =>
+            XNodeHelper.CheckAny(this.FieldHasContent(Constants.Range.RangeEnd))(d);
+
+        private Func<XNode, bool> StyleBlockEnd(int d) =>
+            XNodeHelper.CheckAny(this.FieldHasContent(Constants.Style.StyleBlockEnd))(d);
+
+        private Func<XNode, bool> TemplateBlockEnd(int d) =>
+            XNodeHelper.CheckAny(this.FieldHasContent(Constants.Range.TemplateBlockEnd))(d);
+
+        protected string RootPath { get; set; }
+
+        protected string ContentXmlPath =>
+            Path.Combine(new string[] { "word", "document.xml" });
+
+        protected string StylesXmlPath =>
+            Path.Combine(new string[] { "word", "styles.xml" });
+
+        protected ZipProcessor Zipper { get; set; }
+
+        protected override XName ParagraphName =>
+            MS.W.p;
+
+        protected override XName TableName =>
+            MS.W.tbl;
+
+        protected override XName TableRowName =>
+            MS.W.tr;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Briraria.Delo.Utils
+{
+    public interface IKVP
+    {
+        object this[string key] { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using Briraria.Delo.Utils.Composer.Processors;
+using Chilkat;
+namespace Briraria.Delo.Utils
+{
+    public class OdtComposer : OdtProcessor
+    {
+        public OdtComposer() : base(){}
+        public OdtComposer(string templatePath) : base(templatePath) { }
+
+    }
+}
