@@ -1,5 +1,4 @@
 using Briraria.Delo.Utils.Composer.Processors;
-using Chilkat;
 namespace Briraria.Delo.Utils
 {
     public class OdtComposer : OdtProcessor

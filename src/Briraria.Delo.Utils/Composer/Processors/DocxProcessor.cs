@@ -3,7 +3,6 @@ namespace Briraria.Delo.Utils.Composer.Processors
     using Briraria.Delo.Utils.Composer;
     using Briraria.Delo.Utils.Composer.Elements;
     using Briraria.Delo.Utils.Composer.Helpers;
-    using Briraria.Platform.ThirdParty.Microsoft.DocumentFormat.OpenXml;
     using System;
     using System.Collections;
     using System.Collections.Concurrent;

@@ -3,7 +3,7 @@ using System.Reflection;
 
 namespace Briraria.Delo.Utils.Json
 {
-    internal class JsonEntityConverter : JsonConverter
+    internal class JsonEntityConverter : Newtonsoft.Json.JsonConverter
     {
         private static object?[] _args = new object[] { };
         public override bool CanRead => false;

@@ -126,7 +126,7 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
                 foreach (var property in publicProperties)
                 {
 
-                    if(!columns.TryGetValue(property.Key, out var columnIndex)) 
+                    if(!columns.TryGetValue(property.Key.ToUpper(), out var columnIndex)) 
                         continue;
                     
                     var value = property.Value;

@@ -85,7 +85,7 @@ namespace Briraria.Delo.Utils.Composer.Elements
             return string.Empty;
         }
 
-        public static void Delete(IReportElement element)
+        public static void Delete(this IReportElement element)
         {
             element.Template
                 .Foreach(template_item => template_item.Remove());
