@@ -171,10 +171,7 @@ namespace Briraria.Delo.Utils.Serialization.Csv.Readers
                     }
                 }
 
-                if (sb.Length > 0)
-                {
-                    fields.Add(sb.ToString());
-                }
+                fields.Add(sb.ToString());
 
                 records.Add(fields.ToArray());
             }
