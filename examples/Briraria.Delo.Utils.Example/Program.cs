@@ -1,3 +1,4 @@
+using System.Text;
 using Briraria.Delo.Utils;
 using Briraria.Delo.Utils.Serialization.Attributes;
 using Briraria.Delo.Utils.Serialization.Csv;
@@ -17,7 +18,7 @@ var order = new Order
 Console.WriteLine(new FormatExpression("Заказ {Number} для {Client}: {Lines=>{Title} x {Count}{br(; )}}").Eval(order));
 
 using var output = Console.OpenStandardOutput();
-new CsvEntityWriter(new CsvOptions { FieldSeparator = FieldSeparator.Comma }).WriteEntities(order.Lines, output);
+new CsvEntityWriter(new CsvOptions { FieldSeparator = FieldSeparator.Comma, Encoding = new UTF8Encoding(false) }).WriteEntities(order.Lines, output);
 
 public class Order
 {
