@@ -14,23 +14,23 @@ namespace Aspose.Cells
         /// <summary>
         /// Новый документ с одним пустым листом
         /// </summary>
-        public Workbook()
+        public Workbook() : this(new XLWorkbook())
         {
-            _workbook = new XLWorkbook();
             _workbook.AddWorksheet("Sheet1");
-            Worksheets = new WorksheetCollection(_workbook);
         }
 
-        public Workbook(Stream stream, LoadOptions loadOptions)
+        public Workbook(Stream stream, LoadOptions loadOptions) : this(new XLWorkbook(stream))
         {
-            _workbook = new XLWorkbook(stream);
-            Worksheets = new WorksheetCollection(_workbook);
         }
 
-        public Workbook(string filePath, LoadOptions loadOptions)
+        public Workbook(string filePath, LoadOptions loadOptions) : this(new XLWorkbook(filePath))
         {
-            _workbook = new XLWorkbook(filePath);
-            Worksheets = new WorksheetCollection(_workbook);
+        }
+
+        private Workbook(XLWorkbook workbook)
+        {
+            _workbook = workbook;
+            Worksheets = new WorksheetCollection(workbook);
         }
 
         public WorksheetCollection Worksheets { get; }
