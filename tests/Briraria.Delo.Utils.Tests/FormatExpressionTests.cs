@@ -12,6 +12,10 @@ public class FormatExpressionTests
         public int Status { get; set; }
         public DateTime Born { get; set; }
         public List<Item> Items { get; set; } = new();
+
+        public string Show(Item item) => "item " + item?.Title;
+
+        public string Show(object value) => "any " + value;
     }
 
     public class Item
@@ -69,6 +73,7 @@ public class FormatExpressionTests
 
         person.Phone = "5";
         Assert.Equal("Ann tel 55 call", expression.Eval(person));
+        Assert.Equal("Ann", new FormatExpression("{after( call)}{Name}").Eval(person));
     }
 
     [Fact]
@@ -85,6 +90,10 @@ public class FormatExpressionTests
         // текст, уже вычисленный в перечислении, повторно не кодируется
         Assert.Equal("&lt;Ann&gt; Hi &lt;Ann&gt; &lt;p&gt;;ink", new FormatExpression("{$encode=html}{Name} {Greet()} {Items.First(Active)=>{Title}}{Items.ElementAt(1)=>;{Title}}").Eval(person, scope));
         Assert.Equal("<Ann> and x", FormatExpression.Format("{Name} and {1}", person, "x"));
+        Assert.Equal("pen x;ink x;pad x", FormatExpression.Format("{Items=>{Title} {1}{br(;)}}", Ann(), "x"));
+        // перегрузка, к параметру которой аргумент не приводится, пропускается; параметр object подходит
+        Assert.Equal("any x", new FormatExpression("{Show(x)}").Eval(person));
+        Assert.Equal("item ", typeof(Person).InvokeMember("Show", System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, new FunctionBinder(), person, new object[] { null }));
     }
 
     [Fact]

@@ -15,7 +15,7 @@ namespace Briraria.Delo.Utils
                 return true;
             }
             int ix;
-            if (!int.TryParse(expression, out ix) || ix > ((Args == null) ? 1 : Args.Length))
+            if (!int.TryParse(expression, out ix) || ix > ((Args == null) ? 0 : Args.Length))
             {
                 if (ExternalScope != null)
                 {

@@ -33,7 +33,7 @@ namespace Briraria.Delo.Utils
 
             for (int i = 0; i < match.Length; i++)
             {
-                if (ChangeType(value, match[i].FieldType, culture) != null)
+                if (value == null || ChangeType(value, match[i].FieldType, culture) != null)
                 {
                     return match[i];
                 }
@@ -90,8 +90,8 @@ namespace Briraria.Delo.Utils
                             }
                         }
 
-                        // Если ChangeType возвращает null, переходим к следующему методу.
-                        if (ChangeType(args[j], parameterInfo[j].ParameterType, culture) == null)
+                        // Если ChangeType возвращает null для непустого аргумента, переходим к следующему методу.
+                        if (args[j] != null && ChangeType(args[j], parameterInfo[j].ParameterType, culture) == null)
                             break;
                         count++;
                     }
@@ -109,9 +109,9 @@ namespace Briraria.Delo.Utils
         /// </summary>
         public override object ChangeType(object value, Type myChangeType, CultureInfo culture)
         {
-            if (CanConvertFrom(value.GetType(), myChangeType))
+            if (value != null && CanConvertFrom(value.GetType(), myChangeType))
             {
-                return Convert.ChangeType(value, myChangeType);
+                return myChangeType.IsInstanceOfType(value) ? value : Convert.ChangeType(value, myChangeType);
             }
             else
             {
@@ -219,11 +219,13 @@ namespace Briraria.Delo.Utils
         #region Private method
 
         /// <summary>
-        /// Проверяет возможность преобразования типов: допускается любой целевой тип, кроме object.
+        /// Проверяет возможность преобразования типов: к базовому типу, через IConvertible
+        /// или из object, которым обозначается пустой аргумент.
         /// </summary>
         private bool CanConvertFrom(Type type1, Type type2)
         {
-            return type2 != typeof (Object);
+            return type1 == null || type1 == typeof (Object) || type2.IsAssignableFrom(type1)
+                || typeof (IConvertible).IsAssignableFrom(type1) && typeof (IConvertible).IsAssignableFrom(type2);
         }
         #endregion
 

@@ -35,9 +35,9 @@ namespace Briraria.Delo.Utils
         public virtual void CalculateSkip(int pos, Object[] parms)
         {
             int i = pos;
-            while (i < parms.Length && parms[i] is RelatedItem)
+            while (i >= 0 && i < parms.Length && parms[i] is RelatedItem)
                 i += Direction;
-            Skip = i == parms.Length || !IsValued(parms[i]);
+            Skip = i < 0 || i == parms.Length || !IsValued(parms[i]);
         }
 
         protected bool IsValued(object v)
