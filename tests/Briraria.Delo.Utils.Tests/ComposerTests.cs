@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Xml.Linq;
+using Briraria.Delo.Utils.Composer.Helpers;
 using Xunit;
 
 namespace Briraria.Delo.Utils.Tests;
@@ -56,6 +57,8 @@ public class ComposerTests
             $"<w:p>{Field("{$encode=html}")}<w:fldSimple w:instr=\" QUOTE &quot;{{Title}}&quot; \\* MERGEFORMAT \"><w:r><w:t>«Title»</w:t></w:r></w:fldSimple></w:p>" +
             $"<w:tbl><w:tr><w:tc><w:p>{Field("[row {Items}]")}{Field("{Name}")}</w:p></w:tc></w:tr></w:tbl>" +
             $"<w:p>{Field("[r {Items}")}</w:p><w:p><w:r><w:t>item </w:t></w:r>{Field("{Name}")}</w:p><w:p>{Field("]")}</w:p>" +
+            $"<w:p>{Field("[templates]")}</w:p><w:p>{Field("[t $line")}</w:p><w:p><w:r><w:t>- </w:t></w:r>{Field("{Title}")}</w:p><w:p>{Field("]")}</w:p><w:p>{Field("[endtemplates]")}</w:p>" +
+            $"<w:p><w:pPr><w:jc w:val=\"center\"/></w:pPr><w:r><w:t>Head: </w:t></w:r>{Field("{$line}")}</w:p>" +
             "</w:body></w:document>";
         var template = MakeZip(".docx", ("word/document.xml", document), ("word/styles.xml", $"<w:styles xmlns:w=\"{W}\"/>"));
         var output = Path.ChangeExtension(template, ".out.docx");
@@ -67,7 +70,9 @@ public class ComposerTests
 
             var body = XDocument.Parse(ReadEntry(output, "word/document.xml")).Root!.Element(XName.Get("body", W))!;
             var texts = body.Elements().Select(x => string.Concat(x.Descendants(XName.Get("t", W)).Select(t => t.Value))).ToList();
-            Assert.Equal(new[] { "A & B <C>", "x<1>y&2", "item x<1>", "item y&2" }, texts);
+            // абзац шаблона, вставленный внутрь абзаца, выносится на уровень тела без свойств внешнего абзаца
+            Assert.Equal(new[] { "A & B <C>", "x<1>y&2", "item x<1>", "item y&2", "Head: ", "- A & B <C>" }, texts);
+            Assert.All(body.Elements(), x => Assert.Contains(x.Name.LocalName, new[] { "p", "tbl" }));
             Assert.Equal(2, body.Descendants(XName.Get("tr", W)).Count());
         }
         finally
@@ -78,6 +83,13 @@ public class ComposerTests
     }
 
     [Fact]
+    public void FindBetween_TakesTheRestWhenEndIsMissing()
+    {
+        Assert.Equal(new[] { "a", "b" }, "{a} {b".FindBetween("{", "}", false));
+        Assert.Equal(new[] { "'a'", "'b" }, "'a' 'b".FindBetween("'", "'", true));
+    }
+
+    [Fact]
     public void OdtComposer_BindsTextInputFieldsRowsAndRanges()
     {
         const string ns = "xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\" xmlns:table=\"urn:oasis:names:tc:opendocument:xmlns:table:1.0\"";
@@ -85,6 +97,8 @@ public class ComposerTests
             "<text:p><text:text-input>{$encode=html}</text:text-input><text:text-input>{Title}</text:text-input></text:p>" +
             "<table:table><table:table-row><table:table-cell><text:p><text:text-input>[row {Items}]</text:text-input><text:text-input>{Name}</text:text-input></text:p></table:table-cell></table:table-row></table:table>" +
             "<text:p><text:text-input>[r {Items}</text:text-input></text:p><text:p>item <text:text-input>{Name}</text:text-input></text:p><text:p><text:text-input>]</text:text-input></text:p>" +
+            "<text:p><text:text-input>[templates]</text:text-input></text:p><text:p><text:text-input>[t $line</text:text-input></text:p><text:p>- <text:text-input>{Title}</text:text-input></text:p>" +
+            "<text:p><text:text-input>]</text:text-input></text:p><text:p><text:text-input>[endtemplates]</text:text-input></text:p><text:p>Head: <text:text-input>{$line}</text:text-input></text:p>" +
             "</office:text></office:body></office:document-content>";
         var template = MakeZip(".odt", ("mimetype", "application/vnd.oasis.opendocument.text"), ("content.xml", content));
         var output = Path.ChangeExtension(template, ".out.odt");
@@ -96,7 +110,8 @@ public class ComposerTests
 
             Assert.Equal("application/vnd.oasis.opendocument.text", ReadEntry(output, "mimetype"));
             var text = XDocument.Parse(ReadEntry(output, "content.xml")).Descendants(XName.Get("text", "urn:oasis:names:tc:opendocument:xmlns:office:1.0")).Single();
-            Assert.Equal(new[] { "A & B <C>", "x<1>y&2", "item x<1>", "item y&2" }, text.Elements().Select(x => x.Value));
+            // текст абзаца, в который вставлен абзац шаблона, сохраняется
+            Assert.Equal(new[] { "A & B <C>", "x<1>y&2", "item x<1>", "item y&2", "Head: ", "- A & B <C>" }, text.Elements().Select(x => x.Value));
             Assert.Equal(2, text.Descendants(XName.Get("table-row", "urn:oasis:names:tc:opendocument:xmlns:table:1.0")).Count());
         }
         finally

@@ -115,7 +115,7 @@ namespace Briraria.Delo.Utils.Composer.Processors
                 where n.Name == MS.W.p
                 from t in n.Nodes().OfType<XText>()
                 select t).ToList<XText>().ForEach(n => n.ReplaceWith(new XElement(MS.W.r, new XElement(MS.W.t, n.Value))));
-            Func<XElement, XElement> crapper = ch => this.Crap(ch) || ch.Name == MS.W.p ? ch : new XElement(MS.W.p, ch);
+            Func<XElement, XElement> crapper = ch => ch.Name == MS.W.pPr || ch.Name == MS.W.rPr ? null : this.Crap(ch) || ch.Name == MS.W.p ? ch : new XElement(MS.W.p, ch);
             XElement subConainer = null;
             while ((subConainer = (from n in this.DocContent.Descendants()
                 where n.Name == MS.W.p

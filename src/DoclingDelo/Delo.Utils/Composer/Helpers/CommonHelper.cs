@@ -132,10 +132,14 @@ namespace Briraria.Delo.Utils.Composer.Helpers
 
                 var end_item = IsEmpty(end)
                     ? (str.Length - 1)
-                    : str.IndexOf(end, start_item + 1) + (include ? end.Length : 0);
+                    : str.IndexOf(end, start_item + 1);
                 if (end_item < 0)
                 {
                     end_item = str.Length;
+                }
+                else if (include && !IsEmpty(end))
+                {
+                    end_item += end.Length;
                 }
 
                 var range = end_item - start_item;
@@ -145,7 +149,7 @@ namespace Briraria.Delo.Utils.Composer.Helpers
                 }
 
                 yield return str.Substring(start_item, range);
-                str = str.Substring(end_item + (include ? 0 : end.Length));
+                str = str.Substring(Math.Min(end_item + (include ? 0 : end.Length), str.Length));
             }
         }
 

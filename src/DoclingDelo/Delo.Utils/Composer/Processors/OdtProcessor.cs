@@ -79,9 +79,10 @@ namespace Briraria.Delo.Utils.Composer.Processors
                     });
                 };
                 var parElement = item.Parent;
-                var nodes = item.ElementsBeforeSelf()
+                var nodes = item.NodesBeforeSelf()
                     .Concat(new[] { item })
-                    .Concat(item.ElementsAfterSelf())
+                    .Concat(item.NodesAfterSelf())
+                    .Select(n => n as XElement ?? new XElement(OO.Text.span, n))
                     .Select(makeErrItem)
                     .ToArray();
                 parElement.ReplaceWith(nodes);
