@@ -41,7 +41,7 @@ public class CsvTests
 {
     public static readonly Person[] People =
     {
-        new() { Name = "Анна; Мария", Age = 30, Secret = "s", Code = Guid.Parse("6f9619ff-8b86-d011-b42d-00cf4fc964ff"), Grade = Grade.High, Note = "n" },
+        new() { Name = "Анна; Мария", Age = 30, Secret = "s", Code = Guid.Parse("6f9619ff-8b86-d011-b42d-00cf4fc964ff"), Grade = Grade.High, Note = "\"n\" и \"\"" },
         new() { Name = "Иван", Age = 41, Grade = Grade.Low },
     };
 

@@ -75,8 +75,8 @@ public class ExcelTests
         });
 
         using var reader = new ExcelEntityReader(stream);
-        var row = Assert.Single(reader.ReadEntities<Person>(null, new CellCoordinates(2, 1)), x => x.Entity?.Name != null);
-        Assert.Equal((ReadStatus.Success, "Иван", 41), (row.ReadStatus, row.Entity.Name, row.Entity.Age));
+        var row = Assert.Single(reader.ReadEntities<Person>(null, new CellCoordinates(2, 1)));
+        Assert.Equal((ReadStatus.Success, "Иван", 41, 4), (row.ReadStatus, row.Entity.Name, row.Entity.Age, row.RowIndex));
     }
 
     [Fact]

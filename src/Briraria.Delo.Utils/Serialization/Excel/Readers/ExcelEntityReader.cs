@@ -73,7 +73,7 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
 
         CheckCellCoordinates(worksheet, cellCoordinates);
 
-        var dataTable = worksheet.Cells.ExportDataTableAsString(cellCoordinates.X, cellCoordinates.Y, worksheet.Cells.MaxDataRow + 1, worksheet.Cells.MaxDataColumn + 1, true);
+        var dataTable = worksheet.Cells.ExportDataTableAsString(cellCoordinates.X, cellCoordinates.Y, worksheet.Cells.MaxDataRow + 1 - cellCoordinates.X, worksheet.Cells.MaxDataColumn + 1 - cellCoordinates.Y, true);
 
         var header = new Dictionary<string, int>();
         for (var index = 0; index < dataTable.Columns.Count; index++)
@@ -89,7 +89,7 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
                 throw new WorksheetNotContainRequiredColumnException($"Рабочий лист {propertyDescriptions.ExcelSheetTitle} не содержит обязательную колонку {excelHeader}", excelHeader);
         }
 
-        return ConvertDataTableToList<TEntity>(dataTable, propertyDescriptions, header);
+        return ConvertDataTableToList<TEntity>(dataTable, propertyDescriptions, header, cellCoordinates.X);
     }
 
     private static void CheckCellCoordinates(Worksheet worksheet, CellCoordinates cellCoordinates)
@@ -110,7 +110,7 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
             throw new WorksheetContainsNoDataException($"Лист {worksheetName} не содержит данных");
     }
 
-    private static List<Row<TEntity>> ConvertDataTableToList<TEntity>(DataTable dataTable, TypeDescription typeDescription, IReadOnlyDictionary<string, int> columns)
+    private static List<Row<TEntity>> ConvertDataTableToList<TEntity>(DataTable dataTable, TypeDescription typeDescription, IReadOnlyDictionary<string, int> columns, int headerRow)
         where TEntity : new()
     {
         var result = new List<Row<TEntity>>();
@@ -137,7 +137,7 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
                 {
                     Entity = instance,
                     ReadStatus = ReadStatus.Success,
-                    RowIndex = dataTable.Rows.IndexOf(dataTableRow) + 2
+                    RowIndex = dataTable.Rows.IndexOf(dataTableRow) + headerRow + 2
                 });
             }
             catch (Exception exception)

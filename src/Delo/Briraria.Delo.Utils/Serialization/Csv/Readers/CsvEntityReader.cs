@@ -153,11 +153,18 @@ namespace Briraria.Delo.Utils.Serialization.Csv.Readers
                 var fields = new List<string>();
                 var sb = new StringBuilder();
                 var inQuotes = false;
+                var previous = '\0';
 
                 foreach (var ch in line)
                 {
                     if (ch == '"')
                     {
+                        // удвоенная кавычка внутри значения в кавычках дает саму кавычку
+                        if (!inQuotes && previous == '"')
+                        {
+                            sb.Append(ch);
+                        }
+
                         inQuotes = !inQuotes;
                     }
                     else if (ch == fieldSeparator && !inQuotes)
@@ -169,6 +176,8 @@ namespace Briraria.Delo.Utils.Serialization.Csv.Readers
                     {
                         sb.Append(ch);
                     }
+
+                    previous = ch;
                 }
 
                 fields.Add(sb.ToString());
