@@ -56,7 +56,7 @@ public class HelperTests
         Assert.Equal("1", new RequestValues(new NameValueCollection { ["id"] = "1" })["id"]);
 
         var form = new XmlDocument();
-        form.LoadXml("<form><input name='a' value='1'/><input type='button' name='a' value='go'/><textarea name='t' value='2'/><select name='s' value='3'/></form>");
+        form.LoadXml("<form><input name='a' value='1'/><input type='button' name='a' value='go'/><textarea name='t'>2</textarea><select name='s'><option value='1'/><option value='3' selected='selected'/></select></form>");
         var inputs = new InputValues(form);
         Assert.Equal(new object[] { "1", "2", "3", null }, new[] { inputs["a"], inputs["t"], inputs["s"], inputs["x"] });
 

@@ -47,7 +47,9 @@ namespace Briraria.Delo.Utils
 					string inpName = inp.GetAttribute("name");
 					if (inps.ContainsKey(inpName))
 						throw new Exception("Повторно встречается элемнт с атрибутом name=" + inpName);
-					inps.Add(inpName, inp.GetAttribute("value"));
+					inps.Add(inpName, inp.Name == "textarea" ? inp.InnerText
+						: inp.Name == "select" ? inp.GetElementsByTagName("option").OfType<XmlElement>().FirstOrDefault(o => o.HasAttribute("selected"))?.GetAttribute("value")
+						: inp.GetAttribute("value"));
 				}
 			}
 		}
