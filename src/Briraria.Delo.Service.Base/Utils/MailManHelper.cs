@@ -256,7 +256,8 @@ namespace Briraria.Delo.Utils
 					}
 					finally
 					{
-						mailMan.DeleteByUidl(email.Uidl);
+						if (emailSourcePath != null)
+							mailMan.DeleteByUidl(email.Uidl);
 					}
 				}
 			}
