@@ -4,9 +4,6 @@ using Briraria.Platform.ThirdParty.AsposeLicense;
 
 namespace Briraria.Delo.Utils.Serialization.Excel;
 
-
-
-
 public abstract class ExcelHandler : IDisposable
 {
     private bool _isDisposed;

@@ -6,10 +6,6 @@ using Briraria.Delo.Utils.Serialization.Types;
 
 namespace Briraria.Delo.Utils.Serialization.Excel.Writers;
 
-
-
-
-
 /// <summary>
 /// Запись в excel файл
 /// </summary>
@@ -35,13 +31,12 @@ public class ExcelEntityWriter : ExcelHandler, IExcelEntityWriter
 
     public static IExcelEntityWriter Default => new ExcelEntityWriter();
 
-    public Worksheet CreateWorksheet<TForEntityEntity>(string worksheetName = null)
+    public Worksheet CreateWorksheet<TForEntity>(string worksheetName = null)
     {
-        worksheetName ??= TypeResolver.GetTypeDescription(typeof(TForEntityEntity)).ExcelSheetTitle;
+        worksheetName ??= TypeResolver.GetTypeDescription(typeof(TForEntity)).ExcelSheetTitle;
 
         return Workbook.CreateWorksheet(worksheetName);
     }
-
 
     public void SaveWorkbook(Stream stream, SaveFormat saveFormat = SaveFormat.Xlsx)
     {
@@ -59,59 +54,48 @@ public class ExcelEntityWriter : ExcelHandler, IExcelEntityWriter
         Workbook.Save(filePath, saveFormat);
     }
 
-
     public void WriteEntities<TEntity>(IEnumerable<TEntity> entities, Worksheet worksheet = null, CellCoordinates cellCoordinates = default)
     {
         worksheet ??= CreateWorksheet<TEntity>();
-        var ex = TypeResolver.GetTypeDescription(typeof(TEntity));
+        var typeDescription = TypeResolver.GetTypeDescription(typeof(TEntity));
 
-        CheckSerializationCapability(ex);
+        CheckSerializationCapability(typeDescription);
 
         (int x, int y) = cellCoordinates;
 
-
-
         WriteHeaders<TEntity>(worksheet, cellCoordinates);
-
-
 
         x++;
 
         foreach (var entity in entities)
         {
-            worksheet.WriteRow(entity, x++, y, ex);
+            worksheet.WriteRow(entity, x++, y, typeDescription);
         }
     }
 
     public void WriteEntity<TEntity>(
         TEntity entity,
-
-
-
         Worksheet worksheet = null,
-
         CellCoordinates cellCoordinates = default)
     {
         worksheet ??= CreateWorksheet<TEntity>();
 
-
-
-        var ex = TypeResolver.GetTypeDescription(typeof(TEntity));
+        var typeDescription = TypeResolver.GetTypeDescription(typeof(TEntity));
 
         (int x, int y) = cellCoordinates;
 
-        worksheet.WriteRow(entity, x, y, ex);
+        worksheet.WriteRow(entity, x, y, typeDescription);
     }
 
     public void WriteHeaders<TEntity>(CellCoordinates cellCoordinates = default)
     {
-        var ex = TypeResolver.GetTypeDescription(typeof(TEntity));
+        var typeDescription = TypeResolver.GetTypeDescription(typeof(TEntity));
 
-        CheckSerializationCapability(ex);
+        CheckSerializationCapability(typeDescription);
 
-        var worksheet = Workbook.CreateWorksheet(ex.ExcelSheetTitle);
+        var worksheet = Workbook.CreateWorksheet(typeDescription.ExcelSheetTitle);
 
-        var headers = ex.Properties
+        var headers = typeDescription.Properties
             .Where(x => !x.Value.IsIgnore)
             .OrderBy(x => x.Value.ColumnOrder)
             .Select(x => x.Value.ColumnHeader)
@@ -122,11 +106,11 @@ public class ExcelEntityWriter : ExcelHandler, IExcelEntityWriter
 
     public void WriteHeaders<TEntity>(Worksheet worksheet, CellCoordinates cellCoordinates = default)
     {
-        var ex = TypeResolver.GetTypeDescription(typeof(TEntity));
+        var typeDescription = TypeResolver.GetTypeDescription(typeof(TEntity));
 
-        CheckSerializationCapability(ex);
+        CheckSerializationCapability(typeDescription);
 
-        var headers = ex.Properties
+        var headers = typeDescription.Properties
             .Where(x => !x.Value.IsIgnore)
             .OrderBy(x => x.Value.ColumnOrder)
             .Select(x => x.Value.ColumnHeader)

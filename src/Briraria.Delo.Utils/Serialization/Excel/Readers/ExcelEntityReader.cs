@@ -67,9 +67,9 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
     {
         worksheet ??= GetWorksheet<TEntity>();
 
-        var propertyDescriptions = TypeResolver.GetTypeDescription(typeof(TEntity));
+        var typeDescription = TypeResolver.GetTypeDescription(typeof(TEntity));
 
-        CheckWorksheet(worksheet, propertyDescriptions.ExcelSheetTitle);
+        CheckWorksheet(worksheet, typeDescription.ExcelSheetTitle);
 
         CheckCellCoordinates(worksheet, cellCoordinates);
 
@@ -82,14 +82,14 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
             header.Add(columnName, index);
         }
 
-        foreach (var propertyDescription in propertyDescriptions.Properties.Where(x => !x.Value.IsIgnore))
+        foreach (var propertyDescription in typeDescription.Properties.Where(x => !x.Value.IsIgnore))
         {
             var excelHeader = propertyDescription.Value.ColumnHeader.ToUpper();
             if (propertyDescription.Value.IsRequired && !header.ContainsKey(excelHeader))
-                throw new WorksheetNotContainRequiredColumnException($"Рабочий лист {propertyDescriptions.ExcelSheetTitle} не содержит обязательную колонку {excelHeader}", excelHeader);
+                throw new WorksheetNotContainRequiredColumnException($"Рабочий лист {typeDescription.ExcelSheetTitle} не содержит обязательную колонку {excelHeader}", excelHeader);
         }
 
-        return ConvertDataTableToList<TEntity>(dataTable, propertyDescriptions, header, cellCoordinates.X);
+        return ConvertDataTableToList<TEntity>(dataTable, typeDescription, header, cellCoordinates.X);
     }
 
     private static void CheckCellCoordinates(Worksheet worksheet, CellCoordinates cellCoordinates)

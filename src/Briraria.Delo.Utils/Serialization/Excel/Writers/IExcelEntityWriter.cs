@@ -7,7 +7,7 @@ namespace Briraria.Delo.Utils.Serialization.Excel.Writers
 {
 	public interface IExcelEntityWriter : IDisposable
 	{
-		Worksheet CreateWorksheet<TForEntityEntity>(string worksheetName = null);
+		Worksheet CreateWorksheet<TForEntity>(string worksheetName = null);
 		void SaveWorkbook(Stream stream, SaveFormat saveFormat = SaveFormat.Xlsx);
 		void SaveWorkbook(string filePath, SaveFormat saveFormat = SaveFormat.Xlsx);
 		void WriteEntities<TEntity>(IEnumerable<TEntity> entities, Worksheet worksheet = null, CellCoordinates cellCoordinates = default);
