@@ -87,10 +87,10 @@ namespace Briraria.Delo.Utils.Composer.Processors
         public override void Bind(object data)
         {
             this.FindFields(this.Root).Where<IReportElement>(f => f.Content.Contains("[rtemplate")).ToList<IReportElement>().ForEach(n => {
-                string[] strArray = n.DataMember.Trim().Split(',');
-                XElement firstTable = this.FindParent(MS.W.ns + strArray[0], n.Template.First<XNode>().ElementsAfterSelf().First<XElement>());
+                string[] rtemplateArgs = n.DataMember.Trim().Split(',');
+                XElement firstTable = this.FindParent(MS.W.ns + rtemplateArgs[0], n.Template.First<XNode>().ElementsAfterSelf().First<XElement>());
                 n.Template.ForEach(e => e.Remove());
-                FormatExpression expression = new FormatExpression($"{{$encode=html}}{{{strArray[1]}=>{firstTable.ToString()}}}");
+                FormatExpression expression = new FormatExpression($"{{$encode=html}}{{{rtemplateArgs[1]}=>{firstTable.ToString()}}}");
                 string template = expression.Eval(data);
                 XElement element = XElement.Parse($"<temp>{template}</temp>");
                 IReportElementContainer range = new Briraria.Delo.Utils.Composer.Elements.Range();
@@ -140,13 +140,12 @@ namespace Briraria.Delo.Utils.Composer.Processors
         {
             int depth = 0;
             return container.Template.SelectMany<XNode, List<XNode>>(el =>
-                el.Descendants().Where<XNode>(this.FieldStart(depth)).Select<XNode, List<XNode>>(n => {
-                    XNode start = n;
+                el.Descendants().Where<XNode>(this.FieldStart(depth)).Select<XNode, List<XNode>>(start => {
                     if (start.Name() == MS.W.fldSimple.LocalName)
                     {
                         return new XNode[] { start }.ToList<XNode>();
                     }
-                    List<XNode> end = this.FindAfter(start, depth, new Func<int, Func<XNode, bool>>(this.FieldEnd)).First<List<XNode>>();
+                    List<XNode> end = this.FindAfter(start, depth, this.FieldEnd).First<List<XNode>>();
                     List<XNode> between = this.FindBetween(start, end.First<XNode>());
                     return new XNode[] { start }.Concat<XNode>(between).Concat<XNode>(end).ToList<XNode>();
                 }))
@@ -163,8 +162,7 @@ namespace Briraria.Delo.Utils.Composer.Processors
         {
             return Enumerable.ToList<IReportElementContainer>(from f in this.FindFields(container)
                 where ElementHelper.IsRepeater(f)
-                select f into f
-                select f.Element == FieldType.Row ? this.ExpandRow(f) : ((f.Element == FieldType.Range) || (f.Element == FieldType.Template)) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.RangeEnd)) : ((f.Element == FieldType.TemplateBlock) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.TemplateBlockEnd)) : ((f.Element == FieldType.StyleBlock) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.StyleBlockEnd)) : ((f.Element == FieldType.StyleRule) ? this.ExpandRange(f, new Func<int, Func<XNode, bool>>(this.RangeEnd)) : throw new Exception("[FindContainers] not a container: " + f.Content)))));
+                select f.Element == FieldType.Row ? this.ExpandRow(f) : ((f.Element == FieldType.Range) || (f.Element == FieldType.Template)) ? this.ExpandRange(f, this.RangeEnd) : ((f.Element == FieldType.TemplateBlock) ? this.ExpandRange(f, this.TemplateBlockEnd) : ((f.Element == FieldType.StyleBlock) ? this.ExpandRange(f, this.StyleBlockEnd) : ((f.Element == FieldType.StyleRule) ? this.ExpandRange(f, this.RangeEnd) : throw new Exception("[FindContainers] not a container: " + f.Content)))));
         }
 
         protected override Func<string, IReportElement> CreateReplacement(IReportElement el) =>
@@ -180,7 +178,7 @@ namespace Briraria.Delo.Utils.Composer.Processors
 
         private IReportElementContainer ExpandRange(IReportElement element, Func<int, Func<XNode, bool>> endPredicate)
         {
-            this.Grow(element, new Func<XNode, bool>(this.Crap));
+            this.Grow(element, this.Crap);
             Func<List<XNode>> findEnd = () => {
                 List<XNode> found = this.FindAfter(element.Template.Last<XNode>(), element.Depth, endPredicate).FirstOrDefault<List<XNode>>();
                 while (found == null)
@@ -225,8 +223,7 @@ namespace Briraria.Delo.Utils.Composer.Processors
                 {
                     return elements;
                 }
-                XElement[] localArray2 = new XElement[] { Enumerable.Last<XNode>(place).ElementsAfterSelf().First<XElement>() };
-                elements.AddRange(Enumerable.Concat<XNode>(place, localArray2));
+                elements.AddRange(Enumerable.Concat<XNode>(place, new XElement[] { Enumerable.Last<XNode>(place).ElementsAfterSelf().First<XElement>() }));
                 return elements;
             });
         }
