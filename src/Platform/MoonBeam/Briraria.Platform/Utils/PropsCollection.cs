@@ -90,7 +90,6 @@ namespace Briraria.Delo.Utils
 
         public void Remove(object key)
         {
-            var tmp = this[1];
             throw new NotImplementedException();
         }
 
