@@ -27,7 +27,7 @@ namespace Briraria.Delo.Utils.Composer.Processors
             string contentPath = Path.Combine(this.RootPath, this.ContentXmlPath);
             this.Load(contentPath);
             this.Root = new Briraria.Delo.Utils.Composer.Elements.Range();
-            this.Root.Template = this.DocContent.Root.Nodes().ToList<XNode>();
+            this.Root.Template = this.DocContent.Root.Nodes().ToList();
         }
 
         private bool Crap(XNode n)
@@ -36,7 +36,7 @@ namespace Briraria.Delo.Utils.Composer.Processors
             {
                 return true;
             }
-            return new string[] { MS.W.rPr.LocalName, MS.W.pPr.LocalName, MS.W.lang.LocalName, MS.W.bookmarkStart.LocalName, MS.W.bookmarkEnd.LocalName }.Contains<string>(n.Name());
+            return new string[] { MS.W.rPr.LocalName, MS.W.pPr.LocalName, MS.W.lang.LocalName, MS.W.bookmarkStart.LocalName, MS.W.bookmarkEnd.LocalName }.Contains(n.Name());
         }
 
         protected override void PrepareStyles()
@@ -44,8 +44,8 @@ namespace Briraria.Delo.Utils.Composer.Processors
             var styles = XDocument.Load(Path.Combine(this.RootPath, this.StylesXmlPath)).Root.Elements(MS.W.style)
                 .Select(s => new
                 {
-                    Id = CommonHelper.With(s.Attribute(MS.W.styleId), id => id.Value),
-                    Name = CommonHelper.With(CommonHelper.With(s.Element(MS.W.name), n => n.Attribute(MS.W.val)), v => v.Value.Replace(" ", ""))
+                    Id = s.Attribute(MS.W.styleId).With(id => id.Value),
+                    Name = s.Element(MS.W.name).With(n => n.Attribute(MS.W.val)).With(v => v.Value.Replace(" ", ""))
                 });
             Dictionary<string, string> t_styles = styles.Where(s => s.Name.StartsWith("$")).ToDictionary(s => s.Id, s => s.Name);
             Dictionary<string, string> all_styles = styles.ToDictionary(s => s.Id, s => s.Name);
@@ -53,19 +53,19 @@ namespace Briraria.Delo.Utils.Composer.Processors
             this.DocContent.Descendants(MS.W.pStyle)
                 .Select(n => new
                 {
-                    StyleId = CommonHelper.With(n.Attribute(MS.W.val), a => a.Value),
+                    StyleId = n.Attribute(MS.W.val).With(a => a.Value),
                     StyleAttr = n.Attribute(MS.W.val),
                     Node = n
                 })
-                .Where(s => !CommonHelper.IsEmpty(s.StyleId))
+                .Where(s => !s.StyleId.IsEmpty())
                 .Where(n => t_styles.Keys.Contains(n.StyleId))
                 .Foreach(n => n.StyleAttr.Value = string.Format("{{{0}}}", t_styles[n.StyleId]));
 
-            List<IReportElementContainer> styleRules = this.FindContainers(this.Root).Where(r => r.Element == FieldType.StyleRule).ToList<IReportElementContainer>();
+            List<IReportElementContainer> styleRules = this.FindContainers(this.Root).Where(r => r.Element == FieldType.StyleRule).ToList();
             Func<IReportElement, string> extract_style_rule = el =>
             {
-                string rule = this.ExtractFieldValue<XNode>(el.Template);
-                return CommonHelper.FindBetween(rule, "'", "'", true)
+                string rule = this.ExtractFieldValue(el.Template);
+                return rule.FindBetween("'", "'", true)
                     .Select(c => new
                     {
                         Actual = c,
@@ -86,9 +86,9 @@ namespace Briraria.Delo.Utils.Composer.Processors
 
         public override void Bind(object data)
         {
-            this.FindFields(this.Root).Where<IReportElement>(f => f.Content.Contains("[rtemplate")).ToList<IReportElement>().ForEach(n => {
+            this.FindFields(this.Root).Where(f => f.Content.Contains("[rtemplate")).ToList().ForEach(n => {
                 string[] rtemplateArgs = n.DataMember.Trim().Split(',');
-                XElement firstTable = this.FindParent(MS.W.ns + rtemplateArgs[0], n.Template.First<XNode>().ElementsAfterSelf().First<XElement>());
+                XElement firstTable = this.FindParent(MS.W.ns + rtemplateArgs[0], n.Template.First().ElementsAfterSelf().First());
                 n.Template.ForEach(e => e.Remove());
                 FormatExpression expression = new FormatExpression($"{{$encode=html}}{{{rtemplateArgs[1]}=>{firstTable.ToString()}}}");
                 string template = expression.Eval(data);
@@ -97,32 +97,32 @@ namespace Briraria.Delo.Utils.Composer.Processors
                 range.Template.AddRange(element.Nodes());
                 List<IReportElement> firstrows = (from f in this.FindFields(range)
                     where f.Content.Contains("[row")
-                    select f).ToList<IReportElement>();
+                    select f).ToList();
                 if (firstrows.Count > 0)
                 {
-                    XElement rNode = element.Descendants().Where<XElement>(e => e.Name == MS.W.tc).First<XElement>().ElementsAfterSelf().Descendants<XElement>().Where<XElement>(e => e.Name == MS.W.p).First<XElement>().Descendants().Where<XElement>(e => e.Name == MS.W.r).First<XElement>();
-                    firstrows.First<IReportElement>().Template.ForEach(t => rNode.AddBeforeSelf(t));
-                    element.Elements().First<XElement>().Remove();
+                    XElement rNode = element.Descendants().Where(e => e.Name == MS.W.tc).First().ElementsAfterSelf().Descendants().Where(e => e.Name == MS.W.p).First().Descendants().Where(e => e.Name == MS.W.r).First();
+                    firstrows.First().Template.ForEach(t => rNode.AddBeforeSelf(t));
+                    element.Elements().First().Remove();
                 }
-                element.Elements().Foreach<XElement>(e => firstTable.AddBeforeSelf(e));
+                element.Elements().Foreach(e => firstTable.AddBeforeSelf(e));
                 firstTable.Remove();
             });
             base.Bind(data);
             (from n in this.DocContent.Descendants()
-                where (n.Name == MS.W.tc) && (n.Elements().Last<XElement>().Name != MS.W.p)
-                select n.Elements().Last<XElement>()).Foreach<XElement>(el => el.AddAfterSelf(new XElement(MS.W.p)));
+                where (n.Name == MS.W.tc) && (n.Elements().Last().Name != MS.W.p)
+                select n.Elements().Last()).Foreach(el => el.AddAfterSelf(new XElement(MS.W.p)));
             (from n in this.DocContent.Descendants()
                 where n.Name == MS.W.p
                 from t in n.Nodes().OfType<XText>()
-                select t).ToList<XText>().ForEach(n => n.ReplaceWith(new XElement(MS.W.r, new XElement(MS.W.t, n.Value))));
+                select t).ToList().ForEach(n => n.ReplaceWith(new XElement(MS.W.r, new XElement(MS.W.t, n.Value))));
             Func<XElement, XElement> crapper = ch => ch.Name == MS.W.pPr || ch.Name == MS.W.rPr ? null : this.Crap(ch) || ch.Name == MS.W.p ? ch : new XElement(MS.W.p, ch);
             XElement subConainer = null;
             while ((subConainer = (from n in this.DocContent.Descendants()
                 where n.Name == MS.W.p
                 from p in n.Elements(MS.W.p)
-                select p).FirstOrDefault<XElement>()) != null)
+                select p).FirstOrDefault()) != null)
             {
-                XElement[] content = Enumerable.Concat<XElement>(Enumerable.Concat<XElement>(subConainer.ElementsBeforeSelf().Select(crapper), new XElement[] { subConainer }), subConainer.ElementsAfterSelf().Select(crapper)).ToArray<XElement>();
+                XElement[] content = subConainer.ElementsBeforeSelf().Select(crapper).Concat(new XElement[] { subConainer }).Concat(subConainer.ElementsAfterSelf().Select(crapper)).ToArray();
                 subConainer.Parent.ReplaceWith(content);
             }
         }
@@ -139,36 +139,36 @@ namespace Briraria.Delo.Utils.Composer.Processors
         protected override IEnumerable<IReportElement> FindFields(IReportElementContainer container)
         {
             int depth = 0;
-            return container.Template.SelectMany<XNode, List<XNode>>(el =>
-                el.Descendants().Where<XNode>(this.FieldStart(depth)).Select<XNode, List<XNode>>(start => {
+            return container.Template.SelectMany(el =>
+                el.Descendants().Where(this.FieldStart(depth)).Select(start => {
                     if (start.Name() == MS.W.fldSimple.LocalName)
                     {
-                        return new XNode[] { start }.ToList<XNode>();
+                        return new XNode[] { start }.ToList();
                     }
-                    List<XNode> end = this.FindAfter(start, depth, this.FieldEnd).First<List<XNode>>();
-                    List<XNode> between = this.FindBetween(start, end.First<XNode>());
-                    return new XNode[] { start }.Concat<XNode>(between).Concat<XNode>(end).ToList<XNode>();
+                    List<XNode> end = this.FindAfter(start, depth, this.FieldEnd).First();
+                    List<XNode> between = this.FindBetween(start, end.First());
+                    return new XNode[] { start }.Concat(between).Concat(end).ToList();
                 }))
-                .Select<List<XNode>, IReportElement>(els => {
+                .Select(els => {
                     Field field = new Field();
                     field.Template.AddRange(els);
-                    field.Content = this.ExtractFieldValue<XNode>(field.Template);
+                    field.Content = this.ExtractFieldValue(field.Template);
                     return field;
                 })
-                .ToList<IReportElement>();
+                .ToList();
         }
 
         protected override IEnumerable<IReportElementContainer> FindContainers(IReportElementContainer container)
         {
-            return Enumerable.ToList<IReportElementContainer>(from f in this.FindFields(container)
-                where ElementHelper.IsRepeater(f)
-                select f.Element == FieldType.Row ? this.ExpandRow(f) : ((f.Element == FieldType.Range) || (f.Element == FieldType.Template)) ? this.ExpandRange(f, this.RangeEnd) : ((f.Element == FieldType.TemplateBlock) ? this.ExpandRange(f, this.TemplateBlockEnd) : ((f.Element == FieldType.StyleBlock) ? this.ExpandRange(f, this.StyleBlockEnd) : ((f.Element == FieldType.StyleRule) ? this.ExpandRange(f, this.RangeEnd) : throw new Exception("[FindContainers] not a container: " + f.Content)))));
+            return (from f in this.FindFields(container)
+                where f.IsRepeater()
+                select f.Element == FieldType.Row ? this.ExpandRow(f) : ((f.Element == FieldType.Range) || (f.Element == FieldType.Template)) ? this.ExpandRange(f, this.RangeEnd) : ((f.Element == FieldType.TemplateBlock) ? this.ExpandRange(f, this.TemplateBlockEnd) : ((f.Element == FieldType.StyleBlock) ? this.ExpandRange(f, this.StyleBlockEnd) : ((f.Element == FieldType.StyleRule) ? this.ExpandRange(f, this.RangeEnd) : throw new Exception("[FindContainers] not a container: " + f.Content))))).ToList();
         }
 
         protected override Func<string, IReportElement> CreateReplacement(IReportElement el) =>
             value => {
                 XElement run = new XElement(MS.W.r);
-                XElement runProperties = (el.Template.First<XNode>() as XElement).Element(MS.W.rPr);
+                XElement runProperties = (el.Template.First() as XElement).Element(MS.W.rPr);
                 run.Add(runProperties);
                 XElement text = new XElement(MS.W.t);
                 text.Value = value;
@@ -180,30 +180,30 @@ namespace Briraria.Delo.Utils.Composer.Processors
         {
             this.Grow(element, this.Crap);
             Func<List<XNode>> findEnd = () => {
-                List<XNode> found = this.FindAfter(element.Template.Last<XNode>(), element.Depth, endPredicate).FirstOrDefault<List<XNode>>();
+                List<XNode> found = this.FindAfter(element.Template.Last(), element.Depth, endPredicate).FirstOrDefault();
                 while (found == null)
                 {
                     this.GrowBy(element, 1);
-                    found = this.FindAfter(element.Template.Last<XNode>(), element.Depth, endPredicate).FirstOrDefault<List<XNode>>();
+                    found = this.FindAfter(element.Template.Last(), element.Depth, endPredicate).FirstOrDefault();
                 }
                 return found;
             };
-            List<XNode> endTag = ElementHelper.IsClosedRepeater(element) ? null : findEnd();
+            List<XNode> endTag = element.IsClosedRepeater() ? null : findEnd();
             List<XNode> head = element.Template;
-            List<XNode> template = CommonHelper.With(endTag, _ => this.FindBetween(head.Last<XNode>(), endTag.First<XNode>()));
+            List<XNode> template = endTag.With(_ => this.FindBetween(head.Last(), endTag.First()));
             return new Briraria.Delo.Utils.Composer.Elements.Range { Content = element.Content, Head = head, Depth = element.Depth, Template = template ?? head, End = endTag };
         }
 
         private string ExtractFieldValue<T>(IEnumerable<T> field) where T : XNode
         {
-            List<string> parts = Enumerable.ToList<string>(from el in field.SelectMany<T, XNode>(el => el.Descendants())
+            List<string> parts = (from el in field.SelectMany(el => el.Descendants())
                 where (el.Name() == MS.W.instrText.LocalName) || (el.Name() == MS.W.fldSimple.LocalName)
-                select (el.Name() == MS.W.fldSimple.LocalName) ? ((XElement) el).Attribute(MS.W.instr).Value : el.Value());
+                select (el.Name() == MS.W.fldSimple.LocalName) ? ((XElement) el).Attribute(MS.W.instr).Value : el.Value()).ToList();
             if (parts.Count == 0)
             {
                 return string.Empty;
             }
-            return parts.Aggregate<string>((acc, el) => acc + el).Between("QUOTE ", " \\*", false).Trim(new char[] { ' ', '"' });
+            return parts.Aggregate((acc, el) => acc + el).Between("QUOTE ", " \\*", false).Trim(new char[] { ' ', '"' });
         }
 
         private Func<XNode, bool> FieldStart(int d) => XNodeHelper.CheckAny(this.IsFieldPart(FieldStartMarker))(d);
@@ -211,19 +211,19 @@ namespace Briraria.Delo.Utils.Composer.Processors
         private IEnumerable<List<XNode>> FindAfter(XNode start, int depth, Func<int, Func<XNode, bool>> predicate)
         {
             Func<XNode, bool> end_pred = this.FieldEnd(depth);
-            return Enumerable.Select<XNode, List<XNode>>(start.NodesAfterSelf().Where<XNode>(predicate(depth)), n => {
+            return start.NodesAfterSelf().Where(predicate(depth)).Select(n => {
                 List<XNode> elements = new List<XNode>();
                 elements.Add(n);
                 if (end_pred(n))
                 {
                     return elements;
                 }
-                List<XNode> place = n.NodesAfterSelf().TakeWhile<XNode>(cont_el => !end_pred(cont_el)).ToList<XNode>();
+                List<XNode> place = n.NodesAfterSelf().TakeWhile(cont_el => !end_pred(cont_el)).ToList();
                 if (place.Count == 0)
                 {
                     return elements;
                 }
-                elements.AddRange(Enumerable.Concat<XNode>(place, new XElement[] { Enumerable.Last<XNode>(place).ElementsAfterSelf().First<XElement>() }));
+                elements.AddRange(place.Concat(new XElement[] { place.Last().ElementsAfterSelf().First() }));
                 return elements;
             });
         }
@@ -235,19 +235,16 @@ namespace Briraria.Delo.Utils.Composer.Processors
             el => {
                 if (el.Name() == MS.W.fldSimple.LocalName)
                 {
-                    return this.ExtractFieldValue<XNode>(new XNode[] { el }).Contains(t);
+                    return this.ExtractFieldValue(new XNode[] { el }).Contains(t);
                 }
-                return this.FieldStart(0)(el) && CommonHelper.Return(
-                    CommonHelper.With(
-                        new XElement[] { (XElement) el }.Concat<XElement>(((XElement) el).ElementsAfterSelf()).TakeWhile<XElement>(sib => !this.FieldEnd(0)(sib)),
-                        sib => this.ExtractFieldValue<XElement>(sib)),
-                    fv => fv.Contains(t),
-                    false);
+                return this.FieldStart(0)(el) && new XElement[] { (XElement) el }.Concat(((XElement) el).ElementsAfterSelf()).TakeWhile(sib => !this.FieldEnd(0)(sib))
+                    .With(sib => this.ExtractFieldValue(sib))
+                    .Return(fv => fv.Contains(t), false);
             };
 
         private Func<XNode, bool> IsFieldPart(string t) =>
             el => el is XElement element
-                && (CommonHelper.With(CommonHelper.With(element.Element(MS.W.fldChar), fld => fld.Attribute(MS.W.fldCharType)), chr => chr.Value) == t
+                && (element.Element(MS.W.fldChar).With(fld => fld.Attribute(MS.W.fldCharType)).With(chr => chr.Value) == t
                     || element.Name == MS.W.fldSimple);
 
         private Func<XNode, bool> RangeStart(int d) =>
