@@ -135,9 +135,8 @@ namespace Briraria.Delo.Utils.Composer.Processors
 
         protected virtual IReportElement CreateInplaceTemplate(IReportElementContainer r)
         {
-            IReportElement me = null;
             var templateName = r.GetTemplateName();
-            me = CreateReplacement(r)(templateName);
+            IReportElement me = CreateReplacement(r)(templateName);
        
             me.Template.Insert(0, Constants.Range.StartList(r.DataMember));
             me.Template.Add(Constants.Range.EndList);
