@@ -106,6 +106,7 @@ public class CsvTests
 
         Assert.Equal(ReadStatus.Error, rows[0].ReadStatus);
         Assert.Contains("Возраст", rows[0].Error.Message);
+        Assert.Equal(1, rows[0].RowIndex);
         Assert.Equal((ReadStatus.Success, "Иван", 41, 2), (rows[1].ReadStatus, rows[1].Entity.Name, rows[1].Entity.Age, rows[1].RowIndex));
     }
 
@@ -116,6 +117,12 @@ public class CsvTests
         Assert.Equal("Имя", error.ColumnHeader);
 
         Assert.Empty(Read(""));
+    }
+
+    [Fact]
+    public void ReadEntities_RepeatedColumnIsReadFromItsFirstPlace()
+    {
+        Assert.Equal("Анна", Read("Имя;Возраст;Имя\nАнна;30;Мария\n")[0].Entity.Name);
     }
 
     [Fact]

@@ -88,6 +88,7 @@ public class ExcelTests
         var rows = reader.ReadEntities<Person>().ToList();
         Assert.Equal(ReadStatus.Error, rows[0].ReadStatus);
         Assert.Contains("Возраст", rows[0].Error.Message);
+        Assert.Equal(2, rows[0].RowIndex);
         Assert.Equal(41, rows[1].Entity.Age);
     }
 

@@ -142,7 +142,7 @@ public class ExcelEntityReader : ExcelHandler, IExcelEntityReader
             }
             catch (Exception exception)
             {
-                result.Add(new Row<TEntity>{Error = new ReadError(exception.Message), ReadStatus = ReadStatus.Error});
+                result.Add(new Row<TEntity>{Error = new ReadError(exception.Message), ReadStatus = ReadStatus.Error, RowIndex = dataTable.Rows.IndexOf(dataTableRow) + headerRow + 2});
             }
         }
 

@@ -28,7 +28,7 @@ namespace Briraria.Delo.Utils.Serialization.Csv.Readers
         /// <inheritdoc />
         public IEnumerable<Row<TEntity>> ReadEntities<TEntity>(string filePath) where TEntity : new()
         {
-            using var fileStream = new FileStream(filePath, FileMode.Open);
+            using var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             return ReadEntities<TEntity>(fileStream);
         }
 
@@ -100,6 +100,7 @@ namespace Briraria.Delo.Utils.Serialization.Csv.Readers
                     {
                         ReadStatus = ReadStatus.Error,
                         Error = new ReadError(ex.Message),
+                        RowIndex = rowIndex
                     });
                 }
                 finally
@@ -137,7 +138,7 @@ namespace Briraria.Delo.Utils.Serialization.Csv.Readers
             for (var i = 0; i < firstRow.Length; i++)
             {
                 var columnName = firstRow[i];
-                columnToIndex.Add(columnName, i);
+                columnToIndex.TryAdd(columnName, i);
             }
 
             return columnToIndex;
