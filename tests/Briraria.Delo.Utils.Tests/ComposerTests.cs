@@ -87,6 +87,9 @@ public class ComposerTests
     {
         Assert.Equal(new[] { "a", "b" }, "{a} {b".FindBetween("{", "}", false));
         Assert.Equal(new[] { "'a'", "'b" }, "'a' 'b".FindBetween("'", "'", true));
+        Assert.Equal(new[] { "a b" }, "x a b".FindBetween(" ", string.Empty, false));
+        Assert.Equal("a", "x {a".BetweenMax("{", "}", false));
+        Assert.Equal("x {a}", "x {a}".BetweenMax("(", "}", true));
     }
 
     [Fact]

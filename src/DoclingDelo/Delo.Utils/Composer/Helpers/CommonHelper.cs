@@ -88,7 +88,7 @@ namespace Briraria.Delo.Utils.Composer.Helpers
             {
                 end_item += end.Length;
             }
-            if (start_item > end_item)
+            if (start_item > end_item && end_item >= 0)
             {
                 throw new Exception("найдено, но в неверном порядке");
             }
@@ -98,7 +98,7 @@ namespace Briraria.Delo.Utils.Composer.Helpers
             }
             if (start_item < 0)
             {
-                return value.Substring(0, end_item + 1);
+                return value.Substring(0, end_item);
             }
             if (end_item < 0)
             {
@@ -128,6 +128,7 @@ namespace Briraria.Delo.Utils.Composer.Helpers
                 if (IsEmpty(end))
                 {
                     yield return str.Substring(start_item);
+                    yield break;
                 }
 
                 var end_item = IsEmpty(end)
