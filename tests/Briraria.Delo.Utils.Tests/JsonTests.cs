@@ -16,6 +16,11 @@ public enum DocKind
     Order = 2
 }
 
+public enum Volume : long
+{
+    Large = 5000000000
+}
+
 public class Doc_Entity : EntityBase
 {
     public Doc_Entity(DateTime date, DocKind kind, List<string> tags, object note)
@@ -35,6 +40,7 @@ public class JsonTests
         var entity = new Doc_Entity(new DateTime(2024, 5, 1, 10, 20, 30), DocKind.Order, new List<string> { "a", "b" }, null);
 
         Assert.Equal("{\"Date\":\"2024-05-01T10:20:30\",\"Kind\":2,\"Tags\":[\"a\",\"b\"],\"Note\":null}", JsonConverter.Serialize(entity));
+        Assert.EndsWith("\"Note\":5000000000}", JsonConverter.Serialize(new Doc_Entity(default, DocKind.Letter, null, Volume.Large)));
     }
 
     [Fact]
@@ -71,6 +77,8 @@ public class JsonTests
         var list = Assert.IsType<object[]>(((IDictionary)props)["list"]);
         Assert.Equal("w", Assert.IsType<PropsCollection>(list[1]).GetString("z"));
         Assert.Null(((IDictionary)props)["missing"]);
+        ((IDictionary)props)["name"] = "m";
+        Assert.Equal(("m", 3), (props.GetString("name"), props.Count));
 
         var array = new JsonPropsReader(new StringReader("[{\"a\":\"b\"},3]")).ReadArray();
         Assert.Equal("b", Assert.IsType<PropsCollection>(array[0]).GetString("a"));

@@ -47,7 +47,7 @@ namespace Briraria.Delo.Utils.Json
                     }
                     else if (t.IsEnum)
                     {
-                        v = (int)v;
+                        v = Convert.ChangeType(v, Enum.GetUnderlyingType(t));
                     }
                     else if (t.IsGenericType)
                     {

@@ -21,7 +21,11 @@ namespace Briraria.Delo.Utils
             }
             set
             {
-                Add(key, value);
+                var pos = FindIndex(p => p.Key == (string)key);
+                if (pos >= 0)
+                    ReplaceValue(pos, value);
+                else
+                    Add(key, value);
             }
         }
 
