@@ -146,7 +146,7 @@ namespace Briraria.Delo.Utils
             }
 
 
-            if (path.StartsWith(@"\"))
+            if (path.StartsWith(@"\\"))
             {
                 path = @"\\?\UNC\" + path.Substring(2);
             }
@@ -156,7 +156,7 @@ namespace Briraria.Delo.Utils
             }
             else
             {
-                path = Combine(Environment.CurrentDirectory, path);
+                path = Combine(path.StartsWith(@"\") ? Path.GetPathRoot(Environment.CurrentDirectory) : Environment.CurrentDirectory, path);
                 while (path.Contains(@"\.\"))
                 {
                     path = path.Replace(@"\.\", "\\");
